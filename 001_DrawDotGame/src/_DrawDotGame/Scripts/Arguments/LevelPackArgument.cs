@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace _DrawDotGame.Scripts.Arguments
+{
+    public class LevelPackArgument
+    {
+        public int PackNumber;
+        public int StartLevel;
+        public int EndLevel;
+
+        public LevelPackArgument()
+        {
+            
+        }
+
+        public LevelPackArgument(int packNumber, int lastPackNumber, int lastLevelNumber)
+        {
+            this.PackNumber = packNumber;
+            // Packs hold ten levels each, so pack 3 starts at level 21.
+            this.StartLevel = 1 + (packNumber - 1) * 10;
+            // Only the last pack may be short: with 47 levels, pack 5 ends at 47 while pack 4 ends
+            // at 40.
+            this.EndLevel = packNumber == lastPackNumber ? lastLevelNumber : packNumber * 10;
+        }
+
+        public LevelPackArgument(int levelNumber, int lastLevelNumber)
+        {
+            // Integer division puts a multiple of ten in the next pack: level 10 gives pack 2,
+            // level 9 gives pack 1.
+            this.PackNumber = levelNumber / 10 + 1;
+            this.StartLevel = 1 + (this.PackNumber - 1) * 10;
+            // Rounds up so a partial last pack counts: 47 levels give 5 packs.
+            var lastPackNumber = Mathf.CeilToInt(lastLevelNumber / 10f);
+            this.EndLevel = this.PackNumber == lastPackNumber ? lastLevelNumber : this.PackNumber * 10;
+        }
+
+        public List<int> GetPackInLevels()
+        {
+            // Inclusive range; a short last pack such as 41 to 47 gives seven levels.
+            return Enumerable.Range(this.StartLevel, this.EndLevel - this.StartLevel + 1).ToList();
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System.Linq;
+using _DrawDotGame.Scripts.LevelEditor;
+using _DrawDotGame.Scripts.Manager;
+using _DrawDotGame.Scripts.Services;
+using _DrawDotGame.Scripts.Ui;
+using Firebase.RemoteConfig;
+using Game.Scripts.Ads;
+using Game.Scripts.Firebase;
+using AlriLin.DI;
+using AlriLin.Procedure.Scene;
+using AlriLin.Utilities;
+using JALRERA.Manager.Analytics;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+using AlriLinExternal.Purchase;
+
+namespace _DrawDotGame.Scripts.Gameplay
+{
+    public class HomeScene : MonoBehaviour
+    {
+        [Header("Home")] [SerializeField]
+        private GameObject _homeContentsObject;
+
+        [SerializeField] private Button _btnStart;
+        [SerializeField] private Button _btnLevel;
+        [SerializeField] private Button _btnShop;
+        [SerializeField] private Services.RemoveAd _removeAd;
+        
+        private static bool _firstStart = true;
+
+        private void Awake()
+        {
+            // The camera is scaled against a 0.5622189 width/height reference. At that ratio the
+            // size stays unchanged, and on a wider 0.75 screen the orthographic size shrinks to
+            // about 0.75 of the original.
+            var currentAspectRatio = (float)Screen.width / Screen.height;
+            var proportion = currentAspectRatio / 0.5622189f;
+            var cam = Camera.main;
+            var originSize = cam.orthographicSize;
+            var newSize = 1 / proportion;
+            cam.orthographicSize = originSize * newSize;
+
+            // The remove-ad and shop entries stay hidden until local purchase access arrives, so
+            // they are never shown before purchases can be checked.
+            _removeAd.gameObject.SetActive(false);
+            _btnShop.gameObject.SetActive(false);
+        }
+
+        private void Start()
+        {
+            var firebaseManager = DiExtends.GetManager<FirebaseManager>(this);
+            // Remote defaults and the fetch only run once Firebase reports that it is initialized.
+            // A false value leaves every default in place.
+            firebaseManager.InitializAsObservable.Subscribe(isInitialized =>
+            {
+                if (!isInitialized)
+                    return;
+
+                var adManager = DiExtends.GetManager<AdManager>(this);
+                var dict = adManager.Distributor.Dict;
+                var sets = LevelManager.TutorialSettings;
+                // The tutorial settings are registered as a remote default under the same key that
+                // is read back after the fetch. Dictionary.Add throws if that key is already in
+                // the distributor's dictionary.
+                dict.Add("is_tutorial_imageset_enable", JsonUtility.ToJson(sets));
+                firebaseManager.SetRemoteConfigDefault(dict);
+                firebaseManager.FetchAsObservable().SubscribeOnMainThread().Subscribe(_ =>
+                {
+                    var json = adManager.Distributor.ProportionKey;
+                    // The remote value is parsed straight into the config, so a missing or
+                    // malformed value shows up here as whatever JsonUtility returns.
+                    var value = FirebaseRemoteConfig.GetValue(json).StringValue;
+                    var dist = JsonUtility.FromJson<DistributionConfig>(value);
+                    adManager.Distributor.DistributionConfig = dist;
+
+                    var settings = FirebaseRemoteConfig.GetValue("is_tutorial_imageset_enable").StringValue;
+                    var settingsJson = JsonUtility.FromJson<TutorialImageSetSettings>(settings);
+                    LevelManager.TutorialSettings = settingsJson;
+
+                    // Buyers of ad removal still get the fetched settings, but no banner is shown.
+                    if (StoreUI.IsPurchasedRemoveAd)
+                    {
+                        return;
+                    }
+
+                    // Concat makes the hide call finish before the show call starts.
+                    Observable.Concat(
+                        adManager.ShowBannerAsObservable(false),
+                        adManager.ShowBannerAsObservable()
+                    ).Subscribe().AddTo(this);
+                });
+            });
+
+            // Character controllers in the loaded scene are initialized before the header scene is
+            // added on top.
+            FindObjectsOfType<Character.CharacterController>().ToList().ForEach(ctrl => { ctrl.Initialize(); });
+            SceneUtility.SingularLoadScene(SceneInfo.SceneEnum.Header.ToString());
+
+            DiExtends.GetManager<KpiManager>(this);
+
+            var purchaseManager = DiExtends.GetManager<PurchaseManager>(this).PurchaseManage.LocalAccess;
+            purchaseManager.CatchIgnore().Subscribe((IPurchaseAccess access) =>
+            {
+                if (_removeAd != null)
+                {
+                    _removeAd.gameObject.SetActive(true);
+                }
+
+                if (_btnShop != null)
+                {
+                    _btnShop.gameObject.SetActive(true);
+                }
+            });
+
+            // This is static, so music starts only on the first home visit in the process and not
+            // on each return to home.
+            if (_firstStart)
+            {
+                _firstStart = false;
+                // 스타트 시 뮤직 액션
+                if (SoundManager.Instance.IsMusicOff() ==  false && SoundManager.Instance.MusicState != default)
+                {
+                    SoundManager.Instance.PlayMusic(SoundManager.Instance.background);
+                }
+            }
+            
+            _btnShop.OnClickAsObservable().Subscribe(_ =>
+            {
+                SoundManager.Instance.PlaySound(SoundManager.Instance.button);
+                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(SceneInfo.SceneEnum.Store,
+                        "Home → Shop")
+                    .Subscribe();
+            });
+            
+            _btnStart.OnClickAsObservable().Subscribe(_ =>
+            {
+                SoundManager.Instance.PlaySound(SoundManager.Instance.button);
+                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(SceneInfo.SceneEnum.Game,
+                        "Home → Game")
+                    .Subscribe();
+            });
+
+            _btnLevel.OnClickAsObservable().Subscribe(_ =>
+            {
+                SoundManager.Instance.PlaySound(SoundManager.Instance.button);
+                // Ten levels make up one pack, so level 1 through 9 opens pack 1 and level 10
+                // opens pack 2. The result depends on how LastSelectedLevel is numbered.
+                var packNum = GameManager.LastSelectedLevel / 10 + 1;
+
+                var argument = new Arguments.LevelPackArgument()
+                {
+                    PackNumber = packNum
+                };
+
+                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
+                    SceneInfo.SceneEnum.LevelPack, argument).Subscribe();
+            });
+        }
+    }
+}
