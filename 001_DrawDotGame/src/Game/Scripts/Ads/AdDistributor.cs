@@ -29,7 +29,7 @@ namespace Game.Scripts.Ads
         /// </summary>
         private readonly IAdNetwork[] _adNetwork = new IAdNetwork[]
         {
-            new AppLovin(),
+            new Networks.AppLovin(),
             new AdMob()
         };
 

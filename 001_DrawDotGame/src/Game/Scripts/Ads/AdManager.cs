@@ -3,7 +3,6 @@ using Game.Scripts.Ads.Networks;
 using AlriLin.DI;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Networking;
 using Scope = AlriLin.DI.Scope;
 
 namespace Game.Scripts.Ads
@@ -26,7 +25,7 @@ namespace Game.Scripts.Ads
 
         public bool CanShowRewardMovie => Distributor.CanShowRewardMovie;
 
-        public IObservable<Unit> ShowBannerAsObservable(bool isShow)
+        public IObservable<Unit> ShowBannerAsObservable(bool isShow = true)
         {
             return Distributor.ShowBannerAsObservable(isShow);
         }

@@ -144,9 +144,9 @@ namespace _DrawDotGame.Scripts.Gameplay
             _btnLevel.OnClickAsObservable().Subscribe(_ =>
             {
                 SoundManager.Instance.PlaySound(SoundManager.Instance.button);
-                // Ten levels make up one pack, so level 1 through 9 opens pack 1 and level 10
-                // opens pack 2. The result depends on how LastSelectedLevel is numbered.
-                var packNum = GameManager.LastSelectedLevel / 10 + 1;
+                // Ten levels make up one pack, so level 1 through 10 opens pack 1 and level 11
+                // opens pack 2.
+                var packNum = (GameManager.LastSelectedLevel - 1) / 10 + 1;
 
                 var argument = new Arguments.LevelPackArgument()
                 {

@@ -1,4 +1,3 @@
-using _DrawDotGame.Scripts.Managers;
 using AlriLin.DI;
 using AlriLin.Semantic;
 using UniRx;
