@@ -8,6 +8,12 @@ using _DrawDotGame.Scripts.LevelEditor;
 using _DrawDotGame.Scripts.Saving;
 using _DrawDotGame.Scripts.Services;
 using _DrawDotGame.Scripts.Ui;
+using _DrawDotGame.Scripts.Ui.Screen;
+using _DrawDotGame.Scripts.Gameplay.Character;
+using AlriLin.Utilities;
+using AlriLin.Utilities.Extends;
+using UniRx;
+using UnityEngine.Purchasing;
 using AlriLin.DI;
 using AlriLin.Procedure.Scene;
 using AlriLin.Semantic;
@@ -166,6 +172,216 @@ namespace DrawDotGame.Tests
                 Assert.Equal(50, Database.CoinRecord.CoinCount.Value);
                 Assert.True(((GameRetryArgument)Flow.NavigationService.LatestArgument).UsingHint);
             }
+        }
+        [Fact]
+        public void Characters_FaceAndDressByKind_AndPlayersAndMobsTurnFromEachOther()
+        {
+            using var play = Play.Level(2);
+            var player = Play.Get<CharacterController>("Character(Clone)#1");
+            var mob = Play.Get<CharacterController>("Character(Clone)#3");
+            Assert.True(player.GetComponent<SpriteRenderer>().flipX);
+            Assert.Equal("01", player.GetComponent<SpriteRenderer>().sprite.name);
+            Assert.Equal("Mob", mob.GetComponent<SpriteRenderer>().sprite.name);
+
+            play.Do("contact Character(Clone)#1 Character(Clone)#3", "wait 0.6");
+            Assert.Equal(Direction.Left, player.Direction);
+            Assert.False(player.GetComponent<SpriteRenderer>().flipX);
+            Assert.True(((FrontCheck)Play.Field(player, "_leftFrontCheck")).gameObject.activeSelf);
+            Assert.Equal(Direction.Right, mob.Direction);
+        }
+
+        [Fact]
+        public void Obstacles_WiresBlink_UntilTheWireDestroyerIsTouched()
+        {
+            using var play = Play.Level(7);
+            play.Do("click Close");
+            var wire = GameObject.Find("Wire(Clone)").transform;
+            var shown = Enumerable.Range(0, 5).Select(_ =>
+            {
+                play.Do("wait 0.1");
+                Assert.NotEqual(wire.GetChild(0).gameObject.activeSelf, wire.GetChild(1).gameObject.activeSelf);
+                return wire.GetChild(0).gameObject.activeSelf;
+            });
+            Assert.Equal(2, shown.Distinct().Count());
+
+            play.Do("contact WireDestroyer(Clone) Character(Clone)#1", "wait 0.6");
+            Assert.False(Play.Exists("Wire(Clone)"));
+            Assert.False(Play.Exists("WireDestroyer(Clone)"));
+        }
+
+        [Fact]
+        public void Interstitials_FromLevelTen_ShowOnEveryFifthGameStart()
+        {
+            using var play = Play.Level(10);
+            for (var start = 2; start <= 5; start++) play.Do("place Character(Clone)#1 -20 0", "wait 2");
+
+            var log = File.ReadAllText(Path.Combine(play.Data, "Player.log"));
+            Assert.Equal(1, Count(log, "Applovin: DISPLAYEDINTER") + Count(log, "HandleAdOpened"));
+            Assert.Equal(SoundManager.PlayingState.Playing, SoundManager.Instance.MusicState);
+        }
+
+        private static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
+
+        [Fact]
+        public void AdDistribution_TakesSharesFromRemoteConfig_AndFallsBackWhenAppLovinFails()
+        {
+            using var play = new Play();
+            play.Do("wait 0.1", "click Shop", "wait 1.5");
+            Play.Ads.Distributor.DistributionConfig = JsonUtility.FromJson<DistributionConfig>("{\"OS\":\"Android\",\"Networks\":[{\"Network\":\"AdMob\",\"Percentage\":0}]}");
+            Assert.Equal(new[] { 1, 0 }, Play.Ads.Distributor.AdNetworks.Select(n => n.Percentage));
+
+            play.Do("click FreeCoin");
+            GameObject.Find("AppLovinAd").SendMessage("onAppLovinEventReceived", "USERCLOSEDEARLY");
+            play.Do("wait 0.1");
+            Assert.Equal(150, Database.CoinRecord.CoinCount.Value);
+        }
+
+        [Fact]
+        public void Store_ShowsPrices_AndAPaidPurchaseAddsItsCoinsWithAConfirmDialog()
+        {
+            using var play = new Play();
+            BillingStandIn.AnswerPaid = true;
+            play.Do("wait 0.1", "click Shop", "wait 1.5");
+            Assert.Equal("$4.99", Play.Get<Text>("Coin5500/Text").text);
+
+            play.Do("click Coin5500");
+            Assert.Equal(5550, Database.CoinRecord.CoinCount.Value);
+            Assert.Equal("Bought 5,500 coins.", Play.Get<Text>("Body").text);
+            play.Do("click Ok", "wait 0.1", "click Close");
+            Assert.False(Play.Exists("DialogWindow(Clone)") || Play.Exists("Store"));
+        }
+
+        [Fact]
+        public void Saving_CreditsPendingCoins_TakesOverOldStars_AndKeepsWhatChanged()
+        {
+            const string prefs = ", \"PreStageCoinRecord\": 7, \"StageCoinRecord\": \"{\\\"_list\\\":[]}\", \"HintRecord\": \"{\\\"_hint\\\":2}\", \"LevelSolved_1\": 3";
+            using var play = Play.Level(2, prefs);
+            Assert.Equal(57, Database.CoinRecord.CoinCount.Value);
+            Assert.False(PlayerPrefs.HasKey("PreStageCoinRecord"));
+            Assert.Equal(3, LevelManager.GetLevelStars(1));
+
+            play.Do("click Hint", "trigger Coin(Clone) Character(Clone)#1");
+            play.Stroke(-1f, 0f, 1f, 0f);
+            play.Do("contact Character(Clone)#1 Character(Clone)#2", "wait 0.1", "quit");
+
+            var saved = File.ReadAllText(Path.Combine(play.Data, "PlayerPrefs.json"));
+            Assert.Contains("\"SGLIB_COINS\": 57", saved);
+            Assert.Contains("{\\\"_hint\\\":1}", saved);
+            Assert.Contains("{\\\"_list\\\":[\\\"2-1\\\"]}", saved);
+            Assert.Contains("\\\"1\\\":3,\\\"2\\\":3", saved);
+            Assert.DoesNotContain("LevelSolved_1", saved);
+            Assert.Contains("\"PreStageCoinRecord\": 5", saved);
+        }
+
+        [Fact]
+        public void Screenshots_AreSavedOnAWin_AndShownForClearedLevelsOnly()
+        {
+            using var play = Play.Level(1);
+            play.Stroke(-1f, 0f, 1f, 0f);
+            play.Do("contact Character(Clone)#1 Character(Clone)#2", "wait 2.5", "click Home", "wait 1.5", "click Level", "wait 1.5",
+                "click LevelPack(Clone)#1", "wait 1.5");
+
+            var png = File.ReadAllBytes(Path.Combine(play.Data, "1.png"));
+            Assert.Equal(new byte[] { 0, 0, 2, 126, 0, 0, 3, 118 }, png.Skip(16).Take(8));
+            Assert.Equal(638, Play.Get<Image>("Screenshot#1").sprite.texture.width);
+            Assert.Null(Play.Get<Image>("Screenshot#2").sprite);
+        }
+
+        [Fact]
+        public void TutorialImages_ShowTheLevelsPairOnTheFirstTry_UntilDontShowAgain()
+        {
+            using var play = Play.Level(3);
+            Assert.Equal("TutorialGood_1", Play.Get<RawImage>("Good").texture.name);
+            Assert.Equal("TutorialBad_2", Play.Get<RawImage>("Bad").texture.name);
+
+            play.Do("toggle DontShowAgain on", "click Close", "wait 0.1");
+            Assert.False(Play.Exists("UsefulWindow(Clone)"));
+            Assert.True(TutorialScreen.IsNoMoreDisplay);
+        }
+
+        [Fact]
+        public void Transitions_FadeInBeforeTheLoad_AndOutAfterIt()
+        {
+            using var play = new Play();
+            play.Do("wait 0.1", "click Start", "wait 0.3");
+            var fade = Play.Get<Image>("FadeCanvas(Clone)");
+            Assert.InRange(fade.color.a, 0.3f, 0.95f);
+            Assert.Equal("Home", SceneManager.GetActiveScene().name);
+
+            play.Do("wait 0.4");
+            Assert.Equal("Game", SceneManager.GetActiveScene().name);
+            Assert.InRange(fade.color.a, 0.5f, 1f);
+            play.Do("wait 0.6");
+            Assert.False(fade.enabled);
+        }
+
+        [Fact]
+        public void TimeForward_IsEnabledByTheFirstStroke_AndDoublesSpeedWhileHeld()
+        {
+            using var play = Play.Level(1);
+            Assert.Contains("not interactable", play.Host.Execute("hold TimeForward"));
+
+            play.Stroke(-1f, 0f, 1f, 0f);
+            play.Do("hold TimeForward");
+            Assert.Equal(2f, Time.timeScale);
+            play.Do("free TimeForward");
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void ScreensAndDialogs_CloseWithTheirCallbacks()
+        {
+            using var play = new Play();
+            var closed = 0;
+            Dialog.Show(new Dialog.NoticeMessage("Notice", "Hello"), () => closed++);
+            play.Do("wait 0.1");
+            Assert.Equal("Hello", Play.Get<Text>("Body").text);
+            play.Do("click Ok", "wait 0.1");
+            Assert.Equal(1, closed);
+            Assert.False(Play.Exists("DialogWindow(Clone)"));
+
+            var prizes = 0;
+            Screens.ShowFreePrizeExtortionAsObservable(() => prizes++).Subscribe();
+            play.Do("click FreePrize", "wait 0.1");
+            Assert.Equal(1, prizes);
+            Assert.False(Play.Exists("UsefulWindow(Clone)"));
+        }
+
+        [Fact]
+        public void LevelEditor_PlaysTheLaidOutLevel_DrawsHintsOnRequest_AndAWinEndsNothing()
+        {
+            using var play = new Play(editLevel: 11);
+            play.Do("wait 0.1");
+            Assert.True(Play.Game.IsEditMode);
+            Assert.Equal(2, Object.FindObjectsOfType<CharacterController>().Length);
+
+            play.Do("click Hint", "wait 0.1");
+            Assert.Equal(new Vector2(-2f, -4f), Object.FindObjectOfType<DrawLine>().DrawPositions[0]);
+
+            play.Do("contact Character(Clone)#1 Character(Clone)#2", "wait 3");
+            Assert.Equal("Game", SceneManager.GetActiveScene().name);
+            Assert.Equal(GameState.GameClear, Play.Game.GameStateProperty.Value);
+        }
+
+        [Fact]
+        public void Utilities_CallbackSignatures_AFactoryCachePerType_AndAResultStatusWithItsOwner()
+        {
+            using var play = new Play();
+            (GameObject, bool) heard = default;
+            AlriLin.Utilities.Delegate.BoolGameObjectDelegate callback = (go, value) => heard = (go, value);
+            var source = new GameObject("source");
+            callback(source, true);
+            Assert.Equal((source, true), heard);
+
+            GenericCache<int>.Cache = () => 1;
+            GenericCache<string>.Cache = () => "one";
+            Assert.Equal(1, GenericCache<int>.Cache());
+            Assert.Equal("one", GenericCache<string>.Cache());
+            Assert.Throws<System.NullReferenceException>(() => GenericCache<byte>.Cache());
+
+            var parsed = "5500".ToInt();
+            Assert.Equal((ResultStatus.Status.Success, "5500", 5500), (parsed.GetStatus(), parsed.Owner, parsed.Result));
+            Assert.Equal(ResultStatus.Status.Failure, "5,500".ToInt().GetStatus());
         }
     }
 }
