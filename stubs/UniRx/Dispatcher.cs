@@ -3,6 +3,7 @@
 // runs on another thread.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Concurrency;
 using UnityEngine;
 using Rx = System.Reactive.Linq.Observable;
@@ -13,7 +14,7 @@ namespace UniRx
     {
         private static MainThreadDispatcher _instance;
         private readonly HistoricalScheduler _scheduler = new HistoricalScheduler();
-        private List<Action> _nextFrame = new List<Action>();
+        private List<(int frame, Action action)> _posted = new List<(int, Action)>();
 
         private static MainThreadDispatcher Instance
         {
@@ -28,7 +29,8 @@ namespace UniRx
 
         internal static IScheduler Scheduler => Instance._scheduler;
 
-        internal static void Post(Action action) => Instance._nextFrame.Add(action);
+        /// <summary>Runs the action in the next frame's update.</summary>
+        internal static void Post(Action action) => Instance._posted.Add((Time.frameCount, action));
 
         private void Update()
         {
@@ -40,8 +42,8 @@ namespace UniRx
             {
                 _scheduler.Stop();
             }
-            var actions = _nextFrame;
-            _nextFrame = new List<Action>();
+            var actions = _posted.Where(p => p.frame < Time.frameCount).Select(p => p.action).ToList();
+            _posted = _posted.Where(p => p.frame >= Time.frameCount).ToList();
             foreach (var action in actions)
             {
                 try
