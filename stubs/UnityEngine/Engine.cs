@@ -264,8 +264,17 @@ namespace UnityEngine
     public static class Resources
     {
         internal static readonly Dictionary<(string, Type), Object> Cache = new Dictionary<(string, Type), Object>();
+        private static string _root;
 
-        public static string Root { get; set; }
+        public static string Root
+        {
+            get => _root;
+            set
+            {
+                _root = value;
+                Cache.Clear();
+            }
+        }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
