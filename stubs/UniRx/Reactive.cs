@@ -10,18 +10,12 @@ using RxSubject = System.Reactive.Subjects.Subject<object>;
 
 namespace UniRx
 {
-    [Serializable]
-    public struct Unit : IEquatable<Unit>
+    public struct Unit
     {
         public static Unit Default => default;
-
-        public bool Equals(Unit other) => true;
-        public override bool Equals(object obj) => obj is Unit;
-        public override int GetHashCode() => 0;
-        public override string ToString() => "()";
     }
 
-    public enum FrameCountType { Update, FixedUpdate, EndOfFrame }
+    public enum FrameCountType { Update, EndOfFrame }
 
     internal interface ICompletable
     {
@@ -40,7 +34,7 @@ namespace UniRx
     }
 
     /// <summary>Subscribers get the current value first; setting an equal value notifies nobody.</summary>
-    public class ReactiveProperty<T> : IObservable<T>, IDisposable
+    public class ReactiveProperty<T> : IObservable<T>
     {
         private readonly Subject<T> _changes = new Subject<T>();
         private T _value;
@@ -69,10 +63,6 @@ namespace UniRx
             observer.OnNext(_value);
             return _changes.Subscribe(observer);
         }
-
-        public void Dispose() => _changes.OnCompleted();
-
-        public override string ToString() => _value?.ToString();
     }
 
     public class BoolReactiveProperty : ReactiveProperty<bool>
@@ -103,18 +93,17 @@ namespace UniRx
     public sealed class CompositeDisposable : IDisposable
     {
         private readonly List<IDisposable> _items = new List<IDisposable>();
-
-        public bool IsDisposed { get; private set; }
+        private bool _isDisposed;
 
         public void Add(IDisposable item)
         {
-            if (IsDisposed) item.Dispose();
+            if (_isDisposed) item.Dispose();
             else _items.Add(item);
         }
 
         public void Dispose()
         {
-            IsDisposed = true;
+            _isDisposed = true;
             var items = _items.ToArray();
             _items.Clear();
             Array.ForEach(items, i => i.Dispose());
@@ -178,7 +167,6 @@ namespace UniRx
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) => Rx.SelectMany(source, selector);
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.TakeWhile(source, predicate);
-        public static IObservable<T> Skip<T>(this IObservable<T> source, int count) => Rx.Skip(source, count);
         public static IObservable<TA> Scan<T, TA>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator) => Rx.Scan(source, seed, accumulator);
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) => Rx.Do(source, onNext);
         public static IObservable<T> DoOnError<T>(this IObservable<T> source, Action<Exception> onError) => Rx.Do(source, _ => { }, onError);

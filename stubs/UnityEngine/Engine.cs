@@ -39,12 +39,11 @@ namespace UnityEngine
 
     public static class Input
     {
-        private static bool _held, _wasHeld, _down, _up;
+        private static bool _held, _wasHeld, _up;
 
         public static Vector3 mousePosition { get; private set; }
 
         public static bool GetMouseButton(int button) => button == 0 && _held;
-        public static bool GetMouseButtonDown(int button) => button == 0 && _down;
         public static bool GetMouseButtonUp(int button) => button == 0 && _up;
 
         /// <summary>Host-only: where the pointer is (screen pixels) and whether button 0 is held for the next frame.</summary>
@@ -56,7 +55,6 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            _down = _held && !_wasHeld;
             _up = !_held && _wasHeld;
             _wasHeld = _held;
         }
@@ -139,10 +137,8 @@ namespace UnityEngine
         private static Dictionary<string, object> Read()
         {
             if (FilePath == null || !File.Exists(FilePath)) return new Dictionary<string, object>();
-            return JObject.Parse(File.ReadAllText(FilePath)).Properties().ToDictionary(p => p.Name, p =>
-                p.Value.Type == JTokenType.Integer ? (object)(int)p.Value
-                : p.Value.Type == JTokenType.Float ? (float)p.Value
-                : (string)p.Value);
+            return JObject.Parse(File.ReadAllText(FilePath)).Properties()
+                .ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.Integer ? (object)(int)p.Value : (string)p.Value);
         }
 
         internal static void Reload() => _values = null;
@@ -151,10 +147,8 @@ namespace UnityEngine
         public static IEnumerable<KeyValuePair<string, object>> All() => Values.ToList();
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value;
-        public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
@@ -174,8 +168,7 @@ namespace UnityEngine
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
 
-        public static string ToJson(object obj, bool prettyPrint = false) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
+        public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, Settings);
 
         public static T FromJson<T>(string json) => string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json, Settings);
 
@@ -226,7 +219,6 @@ namespace UnityEngine
         private Action<AsyncOperation> _completed;
 
         public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
 
         /// <summary>A handler added after completion is called at once, as in Unity.</summary>
         public event Action<AsyncOperation> completed

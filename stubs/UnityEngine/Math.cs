@@ -33,7 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
@@ -214,6 +213,5 @@ namespace UnityEngine
         /// <summary>The int form leaves out max.</summary>
         public static int Range(int min, int max) => max <= min ? min : _random.Next(min, max);
 
-        public static float Range(float min, float max) => min + (float)_random.NextDouble() * (max - min);
     }
 }

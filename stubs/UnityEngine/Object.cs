@@ -17,8 +17,6 @@ namespace UnityEngine
         public virtual string name { get => _name; set => _name = value; }
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => _id;
-
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.Destroyed;
@@ -55,7 +53,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => Runtime.Find<T>().ToArray();
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -154,7 +152,7 @@ namespace UnityEngine
         public GameObject gameObject => GameObjectRef;
         public Transform transform => GameObjectRef.transform;
         public override string name { get => GameObjectRef.name; set => GameObjectRef.name = value; }
-        public string tag { get => GameObjectRef.tag; set => GameObjectRef.tag = value; }
+        public string tag => GameObjectRef.tag;
 
         public bool CompareTag(string tag) => GameObjectRef.tag == tag;
         public T GetComponent<T>() => GameObjectRef.GetComponent<T>();
@@ -163,9 +161,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GameObjectRef.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GameObjectRef.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => GameObjectRef.GetComponentInParent<T>();
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            GameObjectRef.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -181,11 +176,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Runtime.StartCoroutine(this, routine);
 
-        public void StopAllCoroutines() => Runtime.StopCoroutines(this);
-
         public void Invoke(string methodName, float time) => Runtime.Invoke(this, methodName, time);
-
-        public void CancelInvoke() => Runtime.CancelInvokes(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -219,7 +210,6 @@ namespace UnityEngine
         public Transform GetChild(int index) => Children[index];
 
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
         public Vector3 position
@@ -280,8 +270,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);

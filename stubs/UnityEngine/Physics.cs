@@ -34,7 +34,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
     }
 
@@ -45,15 +44,10 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        /// <summary>Made by the host when it reports a contact: the other object's collider, then this one's.</summary>
-        public Collision2D(Collider2D collider, Collider2D otherCollider)
-        {
-            this.collider = collider;
-            this.otherCollider = otherCollider;
-        }
+        /// <summary>Made when the host reports a contact: the other object's collider.</summary>
+        public Collision2D(Collider2D collider) => this.collider = collider;
 
         public Collider2D collider { get; }
-        public Collider2D otherCollider { get; }
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
@@ -62,11 +56,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public float distance { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public Transform transform => collider == null ? null : collider.transform;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
+        internal float Distance { get; set; }
     }
 
     public static class Physics2D
@@ -78,14 +68,14 @@ namespace UnityEngine
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity)
         {
             var d = float.IsNaN(direction.x) || float.IsNaN(direction.y) ? Vector2.zero : direction.normalized;
-            var best = new RaycastHit2D { distance = float.PositiveInfinity };
+            var best = new RaycastHit2D { Distance = float.PositiveInfinity };
             foreach (var box in Runtime.Find<BoxCollider2D>().Where(b => b.enabled))
             {
                 var rotation = box.transform.rotation;
                 Vector2 axisX = rotation * Vector3.right, axisY = rotation * Vector3.up;
                 var scale = box.transform.lossyScale;
                 var half = new Vector2(Math.Abs(box.size.x * scale.x) / 2f, Math.Abs(box.size.y * scale.y) / 2f);
-                var relative = origin - (Vector2)box.transform.TransformPoint(box.offset);
+                var relative = origin - (Vector2)box.transform.position;
                 float near = 0f, far = float.IsNaN(distance) ? 0f : distance;
                 foreach (var (axis, extent) in new[] { (axisX, half.x), (axisY, half.y) })
                 {
@@ -101,9 +91,9 @@ namespace UnityEngine
                     near = Math.Max(near, Math.Min(t1, t2));
                     far = Math.Min(far, Math.Max(t1, t2));
                 }
-                if (near <= far && near < best.distance)
+                if (near <= far && near < best.Distance)
                 {
-                    best = new RaycastHit2D { collider = box, distance = near, point = origin + d * near };
+                    best = new RaycastHit2D { collider = box, Distance = near };
                 }
             }
             return best.collider == null ? default : best;

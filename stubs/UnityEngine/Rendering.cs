@@ -40,7 +40,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public bool flipX { get; set; }
-        public Color color { get; set; } = Color.white;
         public Vector2 size { get; set; } = Vector2.one;
     }
 
@@ -76,10 +75,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, name = texture.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture.name };
     }
 
     public enum TextureFormat { ARGB32 = 5 }
@@ -157,16 +154,12 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool isPlaying { get; private set; }
 
-        /// <summary>The clips given to PlayOneShot, latest last.</summary>
-        public List<AudioClip> OneShots { get; } = new List<AudioClip>();
-
-        public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => OneShots.Add(clip);
+        public void Play() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void UnPause() { }
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 
     public class ParticleSystem : Component
@@ -194,9 +187,8 @@ namespace UnityEngine
         internal float StartLifetime = 1f;
 
         public MainModule main => new MainModule(this);
-        public bool isPlaying { get; private set; }
 
-        public void Play() => isPlaying = true;
+        public void Play() { }
     }
 
     public class Canvas : Behaviour

@@ -108,8 +108,8 @@ namespace UnityEngine
         {
             foreach (var message in new[] { "OnCollisionEnter2D", "OnCollisionStay2D" })
             {
-                Broadcast(a, message, new Collision2D(b.GetComponent<Collider2D>(), a.GetComponent<Collider2D>()));
-                Broadcast(b, message, new Collision2D(a.GetComponent<Collider2D>(), b.GetComponent<Collider2D>()));
+                Broadcast(a, message, new Collision2D(b.GetComponent<Collider2D>()));
+                Broadcast(b, message, new Collision2D(a.GetComponent<Collider2D>()));
             }
         }
 
@@ -520,11 +520,7 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner) => Routines.RemoveAll(c => c.Owner == owner);
-
         internal static void Invoke(MonoBehaviour owner, string method, float delay) => Invokes.Add((owner, method, Time.time + delay));
-
-        internal static void CancelInvokes(MonoBehaviour owner) => Invokes.RemoveAll(i => i.owner == owner);
 
         private static void Advance(Coroutine coroutine)
         {

@@ -60,7 +60,6 @@ namespace UnityEngine.EventSystems
 
     public struct RaycastResult
     {
-        public GameObject gameObject { get; set; }
     }
 
     public interface IEventSystemHandler
