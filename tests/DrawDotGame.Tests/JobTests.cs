@@ -58,9 +58,11 @@ namespace DrawDotGame.Tests
         {
             // 48 stars in all: pack 3 needs (3 - 1) * 24.
             var stars = string.Join(",", Enumerable.Range(1, 23).Select(l => $"\"{l}\":{(l <= 16 ? 3 : 0)}"));
-            using var play = new Play($"{{\"AllLevelStars\": \"{{{stars.Replace("\"", "\\\"")}}}\"}}");
+            using var play = new Play($"{{\"LAST_SELECTED_LEVEL\": 21, \"AllLevelStars\": \"{{{stars.Replace("\"", "\\\"")}}}\"}}");
             play.Do("wait 0.1", "click Level", "wait 1.5");
 
+            // Scrolled down two rows of the grid to pack 3, that of the last selected level.
+            Assert.Equal(200f, Play.Get<RectTransform>("Content").anchoredPosition.y);
             Assert.Equal("21-23", Play.Get<Text>("Detail#3").text);
             Assert.Equal("30 / 30", Play.Get<Text>("Stars#1").text);
             Assert.Equal("18 / 30", Play.Get<Text>("Stars#2").text);
@@ -129,6 +131,7 @@ namespace DrawDotGame.Tests
             play.Do("wait 2.5");
             Assert.Equal("GameEnd", SceneManager.GetActiveScene().name);
             Assert.Equal("Level 2", Play.Get<Text>("Level").text);
+            Assert.True(((GameResultArgument)Flow.NavigationService.LatestArgument).IsFirstWin);
             Assert.Equal(55, Database.CoinRecord.CoinCount.Value);
             Assert.Equal(new[] { 2 }, Object.FindObjectOfType<KpiManager>().StageRecord.Levels);
             play.Do("click Next", "wait 1.5");
