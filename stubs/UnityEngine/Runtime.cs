@@ -103,7 +103,7 @@ namespace UnityEngine
             for (var passed = 0f; passed < seconds - 1e-4f; passed += FrameSeconds) Step();
         }
 
-        /// <summary>A collision between two objects, reported to both (enter, then one stay), as physics would.</summary>
+        /// <summary>A collision between two objects, reported to both (enter, then one stay), as physics would; disabled scripts hear it too.</summary>
         public static void ReportCollision(GameObject a, GameObject b)
         {
             foreach (var message in new[] { "OnCollisionEnter2D", "OnCollisionStay2D" })
@@ -125,7 +125,7 @@ namespace UnityEngine
             if (!target || !target.activeInHierarchy) return;
             foreach (var behaviour in target.Components.OfType<MonoBehaviour>().ToList())
             {
-                if (behaviour.enabled) Send(behaviour, message, argument);
+                Send(behaviour, message, argument);
             }
         }
 
