@@ -169,13 +169,14 @@ namespace DrawDotGame.Tests
         [InlineData(13, 3.0f, 2f, 0f)]
         [InlineData(6, 3.0f, 0f, 0f)]
         [InlineData(17, 4.7f, -1f, 1.5f)]
-        public void Lifts_WaitForTheFirstStroke_ThenStop_TurnBack_OrLoopAtTheirPathsEnd(int level, float seconds, float x, float y)
+        public void Lifts_WaitForTheFirstStroke_KeepTheirSpeedOverLaterOnes_ThenStop_TurnBack_OrLoopAtTheirPathsEnd(int level, float seconds, float x, float y)
         {
             using var play = Play.Level(level);
             play.Do("wait 0.5");
             Assert.Equal(new Vector3(-2f, 0f), Play.Get<Transform>("Lift(Clone)").position);
 
             play.Stroke(-1f, 4f, 1f, 4f);
+            play.Stroke(-1f, 5f, 1f, 5f);
             play.Do($"wait {seconds}");
             var position = Play.Get<Transform>("Lift(Clone)").position;
             Assert.Equal(x, position.x, 0.15f);
