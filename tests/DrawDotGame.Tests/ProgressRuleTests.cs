@@ -22,8 +22,15 @@ namespace DrawDotGame.Tests
             "{\"AllLevelStars\": \"{" + string.Join(",", Enumerable.Range(1, 23).Select(l => $"\\\"{l}\\\":{(l <= upTo ? 3 : 0)}")) + "}\"}";
 
         [Fact]
-        public void Packs_OneAndTwoAreFree_PackNNeeds24StarsPerPackBeforeIt_AndALevelOpensAfterAClearedOne()
+        public void Packs_OneAndTwoAreFree_PackNNeeds24StarsPerPackBeforeIt_AndALevelOpensAfterAClearedOne_UpToTheLast()
         {
+            using (var last = Play.Level(23))
+            {
+                last.Stroke(-1f, 0f, 1f, 0f);
+                last.Do("contact Character(Clone)#1 Character(Clone)#2", "wait 2.6", "click Next", "wait 1.5");
+                Assert.Equal(23, Play.Game.CurrentLevelData.levelNumber);
+            }
+
             using var play = new Play(Stars(15));
             Assert.True(_DrawDotGame.Scripts.Manager.UnlockManager.IsUnlockedPack(2));
             Assert.False(_DrawDotGame.Scripts.Manager.UnlockManager.IsUnlockedPack(3));

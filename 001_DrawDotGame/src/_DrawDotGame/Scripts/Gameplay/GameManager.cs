@@ -349,7 +349,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 
 			// The next level is preselected on a win. Restart writes PlayLevel back, so a retry
 			// replays the same level.
-			LastSelectedLevel++;
+			LastSelectedLevel = Math.Min(LastSelectedLevel + 1, LevelManager.TotalLevelCountFromResource);
 
 			Database<UserDatabase>.Instance.StageCoinRecord.ApplyGotCoin();
 			Database<UserDatabase>.Instance.StageCoinRecord.SaveAsObservable().Subscribe().AddTo(this);
