@@ -110,7 +110,7 @@ namespace DrawDot.Host
             if (editLevel.HasValue) LayOut(LevelManager.LoadLevelDataFromResource(editLevel.Value), level);
         }
 
-        /// <summary>The level's characters and hint lines placed in the scene, as a level designer would.</summary>
+        /// <summary>The level's characters, obstacles and hint lines placed in the scene, as a level designer would.</summary>
         private static void LayOut(LevelData data, Transform level)
         {
             foreach (var character in data.listCharacterdData)
@@ -120,6 +120,20 @@ namespace DrawDot.Host
                 controller.BodyColor = character.bodyColor;
                 controller.Direction = character.direction;
                 controller.Type = character.type;
+            }
+            foreach (var obstacleData in data.listObstacleData)
+            {
+                var obstacle = UnityEngine.Object.Instantiate(Prefabs.Obstacles.First(o => o.name == obstacleData.id),
+                    obstacleData.position, obstacleData.rotation, level);
+                obstacle.transform.localScale = obstacleData.scale;
+                obstacle.GetComponent<IIndividualData>()?.ApplyJson(obstacleData.IndividualJson);
+                var conveyor = obstacle.GetComponent<ConveyorController>();
+                if (conveyor != null)
+                {
+                    conveyor.Size = obstacleData.contentsSize;
+                    conveyor.RotateSpeed = obstacleData.rotatingSpeed;
+                    conveyor.RotateDirection = obstacleData.rotateDirection;
+                }
             }
             foreach (var hintLine in data.hintData.hintLines)
             {

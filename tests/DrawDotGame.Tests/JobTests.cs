@@ -351,7 +351,7 @@ namespace DrawDotGame.Tests
         }
 
         [Fact]
-        public void LevelEditor_PlaysTheLaidOutLevel_DrawsHintsOnRequest_AndAWinEndsNothing()
+        public void LevelEditor_PlaysTheLaidOutLevel_DrawsHintsOnRequest_TakesAStroke_AndAWinEndsNothing()
         {
             using var play = new Play(editLevel: 11);
             play.Do("wait 0.1");
@@ -360,6 +360,11 @@ namespace DrawDotGame.Tests
 
             play.Do("click Hint", "wait 0.1");
             Assert.Equal(new Vector2(-2f, -4f), Object.FindObjectOfType<DrawLine>().DrawPositions[0]);
+            Assert.Equal(new Vector3(0f, -6f), Play.Get<Transform>("Block(Clone)").position);
+
+            play.Stroke(-1f, 0f, 1f, 0f);
+            Assert.True(Play.Game.IsDrew.Value);
+            Assert.All(Object.FindObjectsOfType<CharacterController>(), c => Assert.False(c.Rigidbody2D.isKinematic));
 
             play.Do("contact Character(Clone)#1 Character(Clone)#2", "wait 3");
             Assert.Equal("Game", SceneManager.GetActiveScene().name);

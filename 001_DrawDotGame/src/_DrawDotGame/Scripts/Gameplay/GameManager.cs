@@ -223,7 +223,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 			}).AddTo(this);
 
 			DrawLineProperty
-				.Where(draw => 0 < draw)
+				.Where(draw => 0 < draw && !IsEditMode)
 				.Subscribe(draw =>
 				{
 					// Star rating is driven by the share of maxLength still unused; for example,
