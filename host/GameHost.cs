@@ -20,7 +20,7 @@ namespace DrawDot.Host
         private static readonly Dictionary<string, int> Arguments = new Dictionary<string, int>
         {
             ["press"] = 2, ["drag"] = 2, ["lift"] = 2, ["click"] = 1, ["hold"] = 1, ["free"] = 1, ["toggle"] = 2,
-            ["contact"] = 2, ["trigger"] = 2, ["place"] = 3, ["wait"] = 1, ["show"] = 0, ["prefs"] = 0, ["quit"] = 0,
+            ["contact"] = 2, ["trigger"] = 2, ["leave"] = 2, ["place"] = 3, ["wait"] = 1, ["show"] = 0, ["prefs"] = 0, ["quit"] = 0,
         };
 
         private readonly string _dataPath;
@@ -99,6 +99,9 @@ namespace DrawDot.Host
                     var trigger = Find(w[1]);
                     if (!trigger.GetComponents<Collider2D>().Any(c => c.enabled)) throw new InvalidOperationException($"'{w[1]}' has no enabled collider");
                     Runtime.ReportTrigger(trigger, Find(w[2]));
+                    break;
+                case "leave":
+                    Runtime.ReportExit(Find(w[1]), Find(w[2]));
                     break;
                 case "place":
                     var target = Find(w[1]);

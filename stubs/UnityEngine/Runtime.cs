@@ -30,6 +30,7 @@ namespace UnityEngine
         private static readonly List<(MonoBehaviour owner, string method, float time)> Invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Dictionary<Type, FieldInfo[]> Fields = new Dictionary<Type, FieldInfo[]>();
+        private static readonly List<(GameObject a, GameObject b, bool collision)> Contacts = new List<(GameObject, GameObject, bool)>();
 
         /// <summary>Exceptions that Unity would have logged and gone on after (thrown by messages and coroutines).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
@@ -53,6 +54,7 @@ namespace UnityEngine
             PendingScenes.Clear();
             Routines.Clear();
             Invokes.Clear();
+            Contacts.Clear();
             Exceptions.Clear();
             Resources.Cache.Clear();
             Time.Reset();
@@ -106,6 +108,7 @@ namespace UnityEngine
         /// <summary>A collision between two objects, reported to both (enter, then one stay), as physics would; disabled scripts hear it too.</summary>
         public static void ReportCollision(GameObject a, GameObject b)
         {
+            Contacts.Add((a, b, true));
             foreach (var message in new[] { "OnCollisionEnter2D", "OnCollisionStay2D" })
             {
                 Broadcast(a, message, new Collision2D(b.GetComponent<Collider2D>()));
@@ -116,8 +119,28 @@ namespace UnityEngine
         /// <summary>A's trigger entered by B: both hear of the other's collider, as physics would.</summary>
         public static void ReportTrigger(GameObject a, GameObject b)
         {
+            Contacts.Add((a, b, false));
             Broadcast(a, "OnTriggerEnter2D", b.GetComponent<Collider2D>());
             Broadcast(b, "OnTriggerEnter2D", a.GetComponent<Collider2D>());
+        }
+
+        /// <summary>Ends a collision or trigger contact reported earlier between A and B: both hear the matching exit.</summary>
+        public static void ReportExit(GameObject a, GameObject b)
+        {
+            var index = Contacts.FindIndex(c => ReferenceEquals(c.a, a) && ReferenceEquals(c.b, b));
+            if (index < 0) throw new InvalidOperationException($"'{a.name}' and '{b.name}' are not in contact");
+            var collision = Contacts[index].collision;
+            Contacts.RemoveAt(index);
+            if (collision)
+            {
+                Broadcast(a, "OnCollisionExit2D", new Collision2D(b.GetComponent<Collider2D>()));
+                Broadcast(b, "OnCollisionExit2D", new Collision2D(a.GetComponent<Collider2D>()));
+            }
+            else
+            {
+                Broadcast(a, "OnTriggerExit2D", b.GetComponent<Collider2D>());
+                Broadcast(b, "OnTriggerExit2D", a.GetComponent<Collider2D>());
+            }
         }
 
         private static void Broadcast(GameObject target, string message, object argument)

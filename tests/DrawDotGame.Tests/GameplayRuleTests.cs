@@ -115,7 +115,7 @@ namespace DrawDotGame.Tests
         }
 
         [Fact]
-        public void Walkers_SweatOnTheGround_AndTheGroundAndConveyorFlagsFollowContacts()
+        public void Walkers_SweatOnTheGround_AndTheGroundAndConveyorFlagsFollowContactsAndTheirEnds()
         {
             using (var play = Play.Level(12))
             {
@@ -123,6 +123,10 @@ namespace DrawDotGame.Tests
                 play.Do("trigger BottomCheck#1 Block(Clone)", "wait 1.6");
                 Assert.True(Play.Get<BottomCheck>("BottomCheck#1").IsGround.Value);
                 Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Sweat(Clone)" && p.transform.parent.name == "Character(Clone)");
+
+                play.Do("leave BottomCheck#1 Block(Clone)", "wait 3");
+                Assert.False(Play.Get<BottomCheck>("BottomCheck#1").IsGround.Value);
+                Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Sweat(Clone)");
             }
 
             using (var play = Play.Level(5))
@@ -130,6 +134,10 @@ namespace DrawDotGame.Tests
                 play.Do("click Close", "trigger Conveyor(Clone) BottomCheck#1");
                 Assert.True(Play.Get<BottomCheck>("BottomCheck#1").IsConveyor.Value);
                 Assert.True(Play.Get<BottomCheck>("BottomCheck#1").IsGround.Value);
+
+                play.Do("leave Conveyor(Clone) BottomCheck#1");
+                Assert.False(Play.Get<BottomCheck>("BottomCheck#1").IsConveyor.Value);
+                Assert.False(Play.Get<BottomCheck>("BottomCheck#1").IsGround.Value);
             }
         }
 
