@@ -3,6 +3,7 @@ using _DrawDotGame.Scripts.Arguments;
 using _DrawDotGame.Scripts.Gameplay;
 using _DrawDotGame.Scripts.Gameplay.Character;
 using _DrawDotGame.Scripts.Gameplay.Line;
+using _DrawDotGame.Scripts.Gameplay.Obstacle;
 using _DrawDotGame.Scripts.LevelEditor;
 using _DrawDotGame.Scripts.Saving;
 using AlriLin.Semantic;
@@ -160,7 +161,7 @@ namespace DrawDotGame.Tests
         }
 
         [Fact]
-        public void Conveyor_ClampsItsSize_PointsItsArrow_AndPushesBodiesTowardASpeedOfOneFiftieth()
+        public void Conveyor_ClampsItsSize_PointsItsArrow_AndPushesBodiesTowardASpeedOfOneFiftiethEitherWay()
         {
             using var play = Play.Level(5);
             play.Do("click Close");
@@ -171,6 +172,12 @@ namespace DrawDotGame.Tests
             play.Do("contact Conveyor(Clone) Character(Clone)#2");
             // 500 / 50 = 10 units a second, as a force for one 0.02 s step, then one step of air drag.
             Assert.Equal(0.19f, Play.Get<Rigidbody2D>("Character(Clone)#2").velocity.x, 2);
+
+            // Toward the left, a body already at the target speed is kept there.
+            Play.Get<ConveyorController>("Conveyor(Clone)").RotateDirection = RotateDirection.Left;
+            Play.Get<Rigidbody2D>("Character(Clone)#2").velocity = new Vector2(-10f, 0f);
+            play.Do("contact Conveyor(Clone) Character(Clone)#2");
+            Assert.Equal(-10f, Play.Get<Rigidbody2D>("Character(Clone)#2").velocity.x, 0.1f);
         }
 
         [Theory]
@@ -191,10 +198,13 @@ namespace DrawDotGame.Tests
             Assert.Equal(y, position.y, 0.15f);
         }
 
-        [Fact]
-        public void PingPongBodies_GoBackAndForthAlongTheirPoints()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void PingPongBodies_GoBackAndForthAlongTheirPoints_AtAnySpeed(int speedPerSecond)
         {
             using var play = Play.Level(8);
+            Play.Get<PingPong>("PingPong(Clone)").ApplyJson($"{{\"SpeedPerSecond\":{speedPerSecond}}}");
             var xs = Enumerable.Range(0, 100).Select(_ =>
             {
                 play.Do("wait 0.1");

@@ -177,7 +177,7 @@ namespace DrawDotGame.Tests
             }
         }
         [Fact]
-        public void Characters_FaceAndDressByKind_AndPlayersAndMobsTurnFromEachOther()
+        public void Characters_FaceAndDressByKind_WhitePlayersKeepTheirSprite_AndPlayersAndMobsTurnFromEachOther()
         {
             using var play = Play.Level(2);
             var player = Play.Get<CharacterController>("Character(Clone)#1");
@@ -191,6 +191,22 @@ namespace DrawDotGame.Tests
             Assert.False(player.GetComponent<SpriteRenderer>().flipX);
             Assert.True(((FrontCheck)Play.Field(player, "_leftFrontCheck")).gameObject.activeSelf);
             Assert.Equal(Direction.Right, mob.Direction);
+
+            // A white player has no numbered frames, so it keeps its one sprite at a win.
+            using var white = new Play("{\"LAST_SELECTED_LEVEL\": 1}");
+            var root = Resources.Root;
+            Resources.Root = Path.Combine(white.Data, "Resources");
+            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(root, Resources.Root)));
+                File.Copy(file, file.Replace(root, Resources.Root));
+            }
+            var levels = Path.Combine(Resources.Root, "Json", "LevelsData.json");
+            File.WriteAllText(levels, File.ReadAllText(levels).Replace("\"bodyColor\":1", "\"bodyColor\":0"));
+            white.Do("wait 0.1", "click Start", "wait 1.5");
+            white.Stroke(-1f, 0f, 1f, 0f);
+            white.Do("contact Character(Clone)#1 Character(Clone)#2", "wait 0.1");
+            Assert.Equal("White", Play.Get<SpriteRenderer>("Character(Clone)#1").sprite.name);
         }
 
         [Fact]
@@ -226,7 +242,7 @@ namespace DrawDotGame.Tests
         private static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
         [Fact]
-        public void AdDistribution_TakesSharesFromRemoteConfig_AndFallsBackWhenAppLovinFails()
+        public void AdDistribution_TakesSharesFromRemoteConfig_FallsBackWhenAppLovinFails_AndRewardsOnlyApprovedViews()
         {
             using var play = new Play();
             play.Do("wait 0.1", "click Shop", "wait 1.5");
@@ -237,6 +253,15 @@ namespace DrawDotGame.Tests
             GameObject.Find("AppLovinAd").SendMessage("onAppLovinEventReceived", "USERCLOSEDEARLY");
             play.Do("wait 0.1");
             Assert.Equal(150, Database.CoinRecord.CoinCount.Value);
+
+            // After an approved view, one closed without approval is no reward.
+            play.Do("click FreeCoin", "wait 0.1");
+            Assert.Equal(250, Database.CoinRecord.CoinCount.Value);
+            var appLovin = Play.Ads.Distributor.AdNetworks.OfType<Game.Scripts.Ads.Networks.AppLovin>().Single();
+            System.Exception closed = null;
+            appLovin.ShowRewardMovieAsObservable().Subscribe(_ => { }, e => closed = e);
+            GameObject.Find("AppLovinAd").SendMessage("onAppLovinEventReceived", "HIDDENREWARDED");
+            Assert.IsType<System.Exception>(closed);
         }
 
         [Fact]

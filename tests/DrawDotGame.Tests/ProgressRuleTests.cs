@@ -41,6 +41,7 @@ namespace DrawDotGame.Tests
             var lastPack = new LevelPackArgument(3, 3, 23);
             Assert.Equal(new[] { 21, 22, 23 }, lastPack.GetPackInLevels());
             Assert.Equal(Enumerable.Range(11, 10), new LevelPackArgument(2, 3, 23).GetPackInLevels());
+            Assert.Equal(Enumerable.Range(11, 10), new LevelPackArgument(20, 23).GetPackInLevels());
             Assert.True(_DrawDotGame.Scripts.Manager.UnlockManager.IsUnlockedLevel(lastPack, 21));
             Assert.False(_DrawDotGame.Scripts.Manager.UnlockManager.IsUnlockedLevel(lastPack, 22));
             Assert.True(_DrawDotGame.Scripts.Manager.UnlockManager.IsUnlockedLevel(new LevelPackArgument(2, 3, 23), 16));

@@ -27,9 +27,8 @@ namespace _DrawDotGame.Scripts.Arguments
 
         public LevelPackArgument(int levelNumber, int lastLevelNumber)
         {
-            // Integer division puts a multiple of ten in the next pack: level 10 gives pack 2,
-            // level 9 gives pack 1.
-            this.PackNumber = levelNumber / 10 + 1;
+            // Packs hold ten levels each: level 10 gives pack 1, level 11 gives pack 2.
+            this.PackNumber = (levelNumber - 1) / 10 + 1;
             this.StartLevel = 1 + (this.PackNumber - 1) * 10;
             // Rounds up so a partial last pack counts: 47 levels give 5 packs.
             var lastPackNumber = Mathf.CeilToInt(lastLevelNumber / 10f);

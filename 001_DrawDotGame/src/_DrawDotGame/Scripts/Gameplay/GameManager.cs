@@ -415,7 +415,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 								{
 									NextGameEndScene(true);
 								})
-								.Subscribe();
+								.Subscribe(_ => { }, _ => { });
 						}
 						else
 						{
@@ -482,9 +482,9 @@ namespace _DrawDotGame.Scripts.Gameplay
 			var center = (scrPos1 + scrPos2) / 2f;
 			var size = new Vector3((scrPos2 - scrPos1).magnitude, DRAW_LINE_WIDTH, DRAW_LINE_WIDTH);
 			var direction = (scrPos2 - scrPos1).normalized;
-			// This is the direction with its components swapped, not a rotated perpendicular. The
-			// two side rays are offset by half the line width along it.
-			var direction2 = new Vector2(direction.y, direction.x);
+			// The perpendicular of the direction; the two side rays are offset by half the line
+			// width along it.
+			var direction2 = new Vector2(-direction.y, direction.x);
 			var start = center + -direction * size.x;
 			var start2 = center + direction2 * (size.y / 2f) + -direction * size.x;
 			var start3 = center + -direction2 * (size.y / 2f) + -direction * size.x;

@@ -108,7 +108,7 @@ namespace _DrawDotGame.Scripts.Ui
 
                         _btnFreeCoin.gameObject.SetActive(this.GetManager<AdManager>().CanShowRewardMovie);
                     })
-                    .Subscribe();
+                    .Subscribe(_ => { }, _ => { });
             });
 
             _btnClose.OnClickAsObservable()

@@ -49,6 +49,8 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
 
         private ParticleSystem _sweatParticle;
 
+        private CompositeDisposable _flipTimers = new CompositeDisposable();
+
         public Rigidbody2D Rigidbody2D => this._rigid2D;
 
         public Type Type
@@ -135,7 +137,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
 
             if (this._canMove == false)
             {
-                this._helpAnimation = Instantiate(this._helpAnimationPrefab, this.transform.localPosition, Quaternion.identity, this.transform);
+                this._helpAnimation = Instantiate(this._helpAnimationPrefab, this.transform.position, Quaternion.identity, this.transform);
             }
 
             if (this._gameManager != null)
@@ -163,10 +165,11 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                                             explores.Play();
                                             Destroy(explores.gameObject, main.startLifetimeMultiplier);
                                         }
-                                        else if (this._spriteRenderer)
+                                        else if (this._spriteRenderer && this._bodyColor != Color.White)
                                         {
                                             // Sprite 03 is shown for a player still alive when the
-                                            // game is lost; 02 on clear.
+                                            // game is lost; 02 on clear. White players keep their
+                                            // single sprite.
                                             this._spriteRenderer.sprite = this._spriteAtlas.GetSprite("03");
                                         }
                                         break;
@@ -174,7 +177,8 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                                 case GameState.GameClear:
                                     {
                                         Destroy(this._helpAnimation == false ? null : this._helpAnimation.gameObject);
-                                        this._spriteRenderer.sprite = this._spriteAtlas.GetSprite("02");
+                                        if (this._bodyColor != Color.White)
+                                            this._spriteRenderer.sprite = this._spriteAtlas.GetSprite("02");
                                         break;
                                     }
                             }
@@ -260,8 +264,9 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                         if (this._bottomCheck.IsGround.Value)
                         {
                             // On ground, a push with an upward part is added only below 2.5
-                            // horizontal speed, capping walking speed.
-                            if (Mathf.Abs(this._rigid2D.velocity.x) < 2.5f)
+                            // horizontal speed, capping walking speed, and a stronger one below
+                            // 0.25.
+                            if (0.25f <= Mathf.Abs(this._rigid2D.velocity.x) && Mathf.Abs(this._rigid2D.velocity.x) < 2.5f)
                             {
                                 direction.y = 5f;
                                 this._rigid2D.AddForce(direction);
@@ -410,6 +415,9 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
         public void FlipWithAnimation()
         {
             this.Direction = this._direction == Direction.Left ? Direction.Right : Direction.Left;
+            // The timers of an earlier flip would undo this one, so they are cancelled.
+            this._flipTimers.Dispose();
+            this._flipTimers = new CompositeDisposable().AddTo(this);
 
             this._characterAnimator.SetTrigger("FlipX");
             // The old front sensor is disabled at once and the new one enabled only at 0.5 s, so
@@ -421,12 +429,12 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                 Observable.Timer(TimeSpan.FromSeconds(.25f))
                     .DoOnCompleted(() => { this._spriteRenderer.flipX = false; })
                     .Subscribe()
-                    .AddTo(this);
+                    .AddTo(this._flipTimers);
 
                 Observable.Timer(TimeSpan.FromSeconds(.5f))
                     .DoOnCompleted(() => { this._leftFrontCheck.gameObject.SetActive(true); })
                     .Subscribe()
-                    .AddTo(this);
+                    .AddTo(this._flipTimers);
             }
             else if (this.Direction == Direction.Right)
             {
@@ -435,12 +443,12 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                 Observable.Timer(TimeSpan.FromSeconds(.25f))
                     .DoOnCompleted(() => { this._spriteRenderer.flipX = true; })
                     .Subscribe()
-                    .AddTo(this);
+                    .AddTo(this._flipTimers);
 
                 Observable.Timer(TimeSpan.FromSeconds(.5f))
                     .DoOnCompleted(() => { this._rightFrontCheck.gameObject.SetActive(true); })
                     .Subscribe()
-                    .AddTo(this);
+                    .AddTo(this._flipTimers);
             }
 
             // The sweat effect is placed for the old facing, so it is removed on turning.

@@ -65,9 +65,9 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelDetail
             var totalKeys = LevelManager.StageCoinDatas[level - 1].CoinKeys.Count;
             var getKeys = LevelManager.StageCoinDatas[level - 1].CoinKeys
                 .FindAll(key => Database<UserDatabase>.Instance.StageCoinRecord.IsGot(key)).Count;
-            // This is the fraction of the level's coin keys collected, so 2 of 4 gives 0.5. A
-            // level with no keys divides 0 by 0 and produces NaN.
-            _coinMaker.CoinGettedPropterty.SetValueAndForceNotify((float)getKeys / totalKeys);
+            // This is the fraction of the level's coin keys collected, so 2 of 4 gives 0.5; a
+            // level with no keys shows none.
+            _coinMaker.CoinGettedPropterty.SetValueAndForceNotify(totalKeys == 0 ? 0f : (float)getKeys / totalKeys);
         }
     }
 

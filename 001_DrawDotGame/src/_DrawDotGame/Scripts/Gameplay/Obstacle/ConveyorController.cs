@@ -107,7 +107,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
           : Vector2.left;
         // Force scales with the gap to the target speed and with mass, so every body settles near
         // the same speed.
-        col.rigidbody.AddForce(direction * (speedDiff - speedX) * col.rigidbody.mass);
+        col.rigidbody.AddForce(direction * (speedDiff - speedX * direction.x) * col.rigidbody.mass);
       });
 
       this.OnTriggerEnter2DAsObservable()

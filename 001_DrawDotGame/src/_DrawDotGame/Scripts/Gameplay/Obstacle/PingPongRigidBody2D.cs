@@ -29,9 +29,8 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
         return;
       }
       var v = (Vector2)trans.position;
-      rigidbody2D.MovePosition(v + (DirectionVector3 - v).normalized * speed);
-      // Arrival needs to come within 0.01 units, so a step much larger than that may never count
-      // as arriving.
+      // A step stops at the point, so it arrives within 0.01 units whatever the speed.
+      rigidbody2D.MovePosition(Vector2.MoveTowards(v, DirectionVector3, speed));
       if (InArea(trans)) {
         if (_index + 1 == Pass.Length) {
           _isReachedOnce = true;

@@ -171,6 +171,7 @@ namespace Game.Scripts.Ads.Networks.Vendors
                     // an error.
                     if (_isRewardVideoProvide)
                     {
+                        _isRewardVideoProvide = false;
                         _showRewardMovieRequest?.OnNext(Unit.Default);
                         _showRewardMovieRequest?.OnCompleted();
                     }
@@ -180,8 +181,6 @@ namespace Game.Scripts.Ads.Networks.Vendors
                     }
                     break;
                 case "REWARDAPPROVED":
-                    // This flag is not cleared on a successful close, so a later show can complete
-                    // as rewarded even without approval.
                     _isRewardVideoProvide = true;
                     break;
                 case "USERCLOSEDEARLY":
