@@ -49,7 +49,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 
         private void Start()
         {
-            var firebaseManager = DiExtends.GetManager<FirebaseManager>(this);
+            var firebaseManager = this.GetManager<FirebaseManager>();
             // Remote defaults and the fetch only run once Firebase reports that it is initialized.
             // A false value leaves every default in place.
             firebaseManager.InitializAsObservable.Subscribe(isInitialized =>
@@ -57,7 +57,7 @@ namespace _DrawDotGame.Scripts.Gameplay
                 if (!isInitialized)
                     return;
 
-                var adManager = DiExtends.GetManager<AdManager>(this);
+                var adManager = this.GetManager<AdManager>();
                 var dict = adManager.Distributor.Dict;
                 var sets = LevelManager.TutorialSettings;
                 // The tutorial settings are registered as a remote default under the same key that
@@ -97,9 +97,9 @@ namespace _DrawDotGame.Scripts.Gameplay
             FindObjectsOfType<Character.CharacterController>().ToList().ForEach(ctrl => { ctrl.Initialize(); });
             SceneUtility.SingularLoadScene(SceneInfo.SceneEnum.Header.ToString());
 
-            DiExtends.GetManager<KpiManager>(this);
+            this.GetManager<KpiManager>();
 
-            var purchaseManager = DiExtends.GetManager<PurchaseManager>(this).PurchaseManage.LocalAccess;
+            var purchaseManager = this.GetManager<PurchaseManager>().PurchaseManage.LocalAccess;
             purchaseManager.CatchIgnore().Subscribe((IPurchaseAccess access) =>
             {
                 if (_removeAd != null)
@@ -128,7 +128,7 @@ namespace _DrawDotGame.Scripts.Gameplay
             _btnShop.OnClickAsObservable().Subscribe(_ =>
             {
                 SoundManager.Instance.PlaySound(SoundManager.Instance.button);
-                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(SceneInfo.SceneEnum.Store,
+                this.GetManager<SceneFlow>().NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(SceneInfo.SceneEnum.Store,
                         "Home → Shop")
                     .Subscribe();
             });
@@ -136,7 +136,7 @@ namespace _DrawDotGame.Scripts.Gameplay
             _btnStart.OnClickAsObservable().Subscribe(_ =>
             {
                 SoundManager.Instance.PlaySound(SoundManager.Instance.button);
-                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(SceneInfo.SceneEnum.Game,
+                this.GetManager<SceneFlow>().NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(SceneInfo.SceneEnum.Game,
                         "Home → Game")
                     .Subscribe();
             });
@@ -153,7 +153,7 @@ namespace _DrawDotGame.Scripts.Gameplay
                     PackNumber = packNum
                 };
 
-                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
+                this.GetManager<SceneFlow>().NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
                     SceneInfo.SceneEnum.LevelPack, argument).Subscribe();
             });
         }

@@ -23,7 +23,7 @@ namespace _DrawDotGame.Scripts.Gameplay.GameEnd
 
         private void Start()
         {
-            var argument = DiExtends.GetManager<SceneFlow>(this).NavigationService.LatestArgument as GameResultArgument;
+            var argument = this.GetManager<SceneFlow>().NavigationService.LatestArgument as GameResultArgument;
             // With no result argument there is nothing to show.
             if (argument == null)
                 return;
@@ -49,7 +49,7 @@ namespace _DrawDotGame.Scripts.Gameplay.GameEnd
         private void Navigate(SceneInfo.SceneEnum scene)
         {
             SoundManager.Instance.PlaySound(SoundManager.Instance.button);
-            DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(scene,
+            this.GetManager<SceneFlow>().NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(scene,
                     $"GameEnd → {scene}")
                 .Subscribe();
         }

@@ -38,7 +38,7 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelDetail
                     // the log text both read it.
                     GameManager.LastSelectedLevel = _levelNumber;
                     SoundManager.Instance.PlaySound(SoundManager.Instance.button);
-                    DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
+                    this.GetManager<SceneFlow>().NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
                             SceneInfo.SceneEnum.Game,
                             $"Select Level: {GameManager.LastSelectedLevel}")
                         .Subscribe();

@@ -42,7 +42,7 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelDetail
                 _rtScrollView.sizeDelta = Vector2.zero;
             }
 
-            var sceneFlow = DiExtends.GetManager<SceneFlow>(this);
+            var sceneFlow = this.GetManager<SceneFlow>();
             var argument = sceneFlow.NavigationService.LatestArgument as LevelPackArgument;
             // With no pack argument the list stays empty.
             if (argument == null)

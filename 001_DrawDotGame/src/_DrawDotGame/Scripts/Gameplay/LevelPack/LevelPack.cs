@@ -42,7 +42,7 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelPack
             _btnContents.OnClickAsObservable().Subscribe(_ =>
             {
                 SoundManager.Instance.PlaySound(SoundManager.Instance.button);
-                DiExtends.GetManager<SceneFlow>(this).NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
+                this.GetManager<SceneFlow>().NavigationService.Navigator.MoveNavigate.NavigateAsyncAsObservable(
                         SceneInfo.SceneEnum.LevelDetail, LevelPackArgument.Value)
                     .Subscribe();
             });

@@ -60,7 +60,7 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelPack
                 levelPackIns.transform.localScale = Vector3.one;
             }
 
-            var sceneFlow = DiExtends.GetManager<SceneFlow>(this);
+            var sceneFlow = this.GetManager<SceneFlow>();
             var argument1 = sceneFlow.NavigationService.LatestArgument as LevelPackArgument;
             if (argument1 == null)
                 return;
