@@ -152,10 +152,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 			// screen aspect. For example, a 1125x2436 screen (about 0.462) against the reference
 			// 0.562 gives a factor of about 1.22, so narrower screens show the same world width.
 			var ratio = aspectRatio / (750f / 1334f);
-			var auto = Camera.main;
-			var or = auto.orthographicSize;
-			var ratio1 = 1 / ratio;
-			auto.orthographicSize = or * ratio1;
+			Camera.main.orthographicSize *= 1 / ratio;
 		}
 
 		private void Start()
@@ -301,12 +298,12 @@ namespace _DrawDotGame.Scripts.Gameplay
 				return;
 			}
 
-			if (LevelManager.TutorialSettings.StandardLevels.Levels.Contains((int)_gameResultArgument.PlayLevel) ||
-			    LevelManager.TutorialSettings.ExpandLevels.Levels.Contains((int)_gameResultArgument.PlayLevel))
+			if (LevelManager.TutorialSettings.StandardLevels.Levels.Contains(_gameResultArgument.PlayLevel) ||
+			    LevelManager.TutorialSettings.ExpandLevels.Levels.Contains(_gameResultArgument.PlayLevel))
 			{
 				var tutorialTable = Instantiate(Resources.Load<TutorialTable>("Tutorials/TutorialTable"));
 
-				var index = LevelManager.TutorialSettings.ExpandLevels.Levels.Contains((int)_gameResultArgument.PlayLevel)
+				var index = LevelManager.TutorialSettings.ExpandLevels.Levels.Contains(_gameResultArgument.PlayLevel)
 					? tutorialTable.ImagePatternList.OrderBy(x => Guid.NewGuid()).Take(1).Single()
 					: tutorialTable.ImagePatternList.Find(data => data.StageIndex == _gameResultArgument.PlayLevel);
 
@@ -540,7 +537,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 			{
 				CurrentLevelData.listCharacterdData.ForEach(characterData =>
 				{
-					var character = (GameObject)Instantiate(_characterPrefab, characterData.position,
+					var character = Instantiate(_characterPrefab, characterData.position,
 						Quaternion.identity);
 					var charactercontroller = character.GetComponent<CharacterController>();
 					charactercontroller.CanMove = characterData.canMove;

@@ -36,10 +36,7 @@ namespace _DrawDotGame.Scripts.Gameplay
             // about 0.75 of the original.
             var currentAspectRatio = (float)Screen.width / Screen.height;
             var proportion = currentAspectRatio / 0.5622189f;
-            var cam = Camera.main;
-            var originSize = cam.orthographicSize;
-            var newSize = 1 / proportion;
-            cam.orthographicSize = originSize * newSize;
+            Camera.main.orthographicSize *= 1 / proportion;
 
             // The remove-ad and shop entries stay hidden until local purchase access arrives, so
             // they are never shown before purchases can be checked.

@@ -31,8 +31,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Line
             {
                 var prev = LinePositions[i - 1];
                 var cur = LinePositions[i];
-                var distance = Vector3.Distance(prev, cur);
-                length += distance;
+                length += Vector3.Distance(prev, cur);
             }
 
             return length;
