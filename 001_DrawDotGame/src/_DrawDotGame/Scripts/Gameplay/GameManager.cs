@@ -229,10 +229,10 @@ namespace _DrawDotGame.Scripts.Gameplay
 					// whatever value it already has. Because the value only falls as ink grows,
 					// stars never rise again within one attempt. A maxLength of zero yields an
 					// infinite or NaN ratio here.
-					var radioLineLength = 1f - draw / CurrentLevelData.maxLength;
-					if (radioLineLength < 0.7f)
+					var remainingInkRatio = 1f - draw / CurrentLevelData.maxLength;
+					if (remainingInkRatio < 0.7f)
 					{
-						_gameResultArgument.ResultStars = (radioLineLength < 0.4f) ? 1 : 2;
+						_gameResultArgument.ResultStars = (remainingInkRatio < 0.4f) ? 1 : 2;
 					}
 				})
 				.AddTo(this);
@@ -285,11 +285,11 @@ namespace _DrawDotGame.Scripts.Gameplay
 			// Obstacle中で Kinematicが 無い奴を取得
 			GameObject.FindGameObjectsWithTag("Obstacle").ToList().ForEach(o =>
 			{
-				var _rigid = o.GetComponent<Rigidbody2D>();
-				if (_rigid == null || _rigid.isKinematic) return;
+				var rigidbody = o.GetComponent<Rigidbody2D>();
+				if (rigidbody == null || rigidbody.isKinematic) return;
 
-				_listObstacleNonKinematic.Add(_rigid);
-				_rigid.isKinematic = true;
+				_listObstacleNonKinematic.Add(rigidbody);
+				rigidbody.isKinematic = true;
 			});
 
 			//チュートリアル画像の表示
@@ -467,25 +467,24 @@ namespace _DrawDotGame.Scripts.Gameplay
 				   ;
 		}
 
-		private bool IsObstacleHit(Vector2 scrPos)
+		private bool IsObstacleHit(Vector2 point)
 		{
 			// The probe segment runs from the last drawn point to the cursor. Before any line
 			// exists, or when the line has no point yet, both ends coincide and the direction is
 			// zero.
-			var scrPos1 = _drawLine != null
-				? (_drawLine.IsCurrentDrawPointInfinity ? scrPos : _drawLine.CurrentDrawPoint)
-				: scrPos;
-			var scrPos2 = scrPos;
-			var center = (scrPos1 + scrPos2) / 2f;
-			var size = new Vector3((scrPos2 - scrPos1).magnitude, DRAW_LINE_WIDTH, DRAW_LINE_WIDTH);
-			var direction = (scrPos2 - scrPos1).normalized;
+			var lastPoint = _drawLine != null
+				? (_drawLine.IsCurrentDrawPointInfinity ? point : _drawLine.CurrentDrawPoint)
+				: point;
+			var center = (lastPoint + point) / 2f;
+			var size = new Vector3((point - lastPoint).magnitude, DRAW_LINE_WIDTH, DRAW_LINE_WIDTH);
+			var direction = (point - lastPoint).normalized;
 			// The perpendicular of the direction; the two side rays are offset by half the line
 			// width along it.
-			var direction2 = new Vector2(-direction.y, direction.x);
+			var perpendicular = new Vector2(-direction.y, direction.x);
 			var start = center + -direction * size.x;
-			var start2 = center + direction2 * (size.y / 2f) + -direction * size.x;
-			var start3 = center + -direction2 * (size.y / 2f) + -direction * size.x;
-			var distance = (scrPos - start).magnitude;
+			var start2 = center + perpendicular * (size.y / 2f) + -direction * size.x;
+			var start3 = center + -perpendicular * (size.y / 2f) + -direction * size.x;
+			var distance = (point - start).magnitude;
 
 			var hit = Physics2D.Raycast(start, direction, distance);
 			var hit2 = Physics2D.Raycast(start2, direction, distance);
@@ -493,12 +492,12 @@ namespace _DrawDotGame.Scripts.Gameplay
 
 			if (hit.collider != null || hit2.collider != null || hit3.collider != null)
 			{
-				var toDrawPos = scrPos1 - scrPos;
+				var toDrawPos = lastPoint - point;
 				var toDrawPosDistance = toDrawPos.magnitude;
 
 				// A hit only counts if a reverse ray from the cursor back toward the last point
 				// also hits something. A hit found only by the forward rays is ignored.
-				if (Physics2D.Raycast(scrPos, toDrawPos / toDrawPosDistance, toDrawPosDistance).collider != null)
+				if (Physics2D.Raycast(point, toDrawPos / toDrawPosDistance, toDrawPosDistance).collider != null)
 				{
 					var hitObject = hit.collider != null
 						? hit.collider.gameObject
@@ -539,13 +538,13 @@ namespace _DrawDotGame.Scripts.Gameplay
 				{
 					var character = Instantiate(_characterPrefab, characterData.position,
 						Quaternion.identity);
-					var charactercontroller = character.GetComponent<CharacterController>();
-					charactercontroller.CanMove = characterData.canMove;
-					charactercontroller.BodyColor = characterData.bodyColor;
-					charactercontroller.Direction = characterData.direction;
-					charactercontroller.Type = characterData.type;
-					charactercontroller.Rigidbody2D.isKinematic = true;
-					_characterControllers.Add(charactercontroller);
+					var characterController = character.GetComponent<CharacterController>();
+					characterController.CanMove = characterData.canMove;
+					characterController.BodyColor = characterData.bodyColor;
+					characterController.Direction = characterData.direction;
+					characterController.Type = characterData.type;
+					characterController.Rigidbody2D.isKinematic = true;
+					_characterControllers.Add(characterController);
 					character.transform.SetParent(_levelParent);
 				});
 
@@ -558,10 +557,10 @@ namespace _DrawDotGame.Scripts.Gameplay
 				{
 					if (obstacle.name.Equals(obstacleData.id))
 					{
-						var obstacleSwitch = Instantiate(obstacle, obstacleData.position,
+						var obstacleObject = Instantiate(obstacle, obstacleData.position,
 							obstacleData.rotation);
-						obstacleSwitch.transform.localScale = obstacleData.scale;
-						var individual = obstacleSwitch.GetComponent<IIndividualData>();
+						obstacleObject.transform.localScale = obstacleData.scale;
+						var individual = obstacleObject.GetComponent<IIndividualData>();
 						if (null != individual)
 						{
 							individual.ApplyJson(obstacleData.IndividualJson);
@@ -569,7 +568,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 
 						if (obstacle.name.Equals("Conveyor"))
 						{
-							var conveyorController = obstacleSwitch.GetComponent<ConveyorController>();
+							var conveyorController = obstacleObject.GetComponent<ConveyorController>();
 							if (conveyorController != null)
 							{
 								conveyorController.Size = obstacleData.contentsSize;
@@ -578,7 +577,7 @@ namespace _DrawDotGame.Scripts.Gameplay
 							}
 						}
 
-						obstacleSwitch.transform.SetParent(_levelParent);
+						obstacleObject.transform.SetParent(_levelParent);
 						break;
 					}
 				}

@@ -56,24 +56,24 @@ namespace _DrawDotGame.Scripts.Gameplay
 
                 var adManager = this.GetManager<AdManager>();
                 var dict = adManager.Distributor.Dict;
-                var sets = LevelManager.TutorialSettings;
+                var tutorialSettings = LevelManager.TutorialSettings;
                 // The tutorial settings are registered as a remote default under the same key that
                 // is read back after the fetch. Dictionary.Add throws if that key is already in
                 // the distributor's dictionary.
-                dict.Add("is_tutorial_imageset_enable", JsonUtility.ToJson(sets));
+                dict.Add("is_tutorial_imageset_enable", JsonUtility.ToJson(tutorialSettings));
                 firebaseManager.SetRemoteConfigDefault(dict);
                 firebaseManager.FetchAsObservable().SubscribeOnMainThread().Subscribe(_ =>
                 {
-                    var json = adManager.Distributor.ProportionKey;
+                    var proportionKey = adManager.Distributor.ProportionKey;
                     // The remote value is parsed straight into the config, so a missing or
                     // malformed value shows up here as whatever JsonUtility returns.
-                    var value = FirebaseRemoteConfig.GetValue(json).StringValue;
-                    var dist = JsonUtility.FromJson<DistributionConfig>(value);
-                    adManager.Distributor.DistributionConfig = dist;
+                    var value = FirebaseRemoteConfig.GetValue(proportionKey).StringValue;
+                    var distributionConfig = JsonUtility.FromJson<DistributionConfig>(value);
+                    adManager.Distributor.DistributionConfig = distributionConfig;
 
-                    var settings = FirebaseRemoteConfig.GetValue("is_tutorial_imageset_enable").StringValue;
-                    var settingsJson = JsonUtility.FromJson<TutorialImageSetSettings>(settings);
-                    LevelManager.TutorialSettings = settingsJson;
+                    var settingsJson = FirebaseRemoteConfig.GetValue("is_tutorial_imageset_enable").StringValue;
+                    var settings = JsonUtility.FromJson<TutorialImageSetSettings>(settingsJson);
+                    LevelManager.TutorialSettings = settings;
 
                     // Buyers of ad removal still get the fetched settings, but no banner is shown.
                     if (StoreUI.IsPurchasedRemoveAd)
@@ -96,8 +96,8 @@ namespace _DrawDotGame.Scripts.Gameplay
 
             this.GetManager<KpiManager>();
 
-            var purchaseManager = this.GetManager<PurchaseManager>().PurchaseManage.LocalAccess;
-            purchaseManager.CatchIgnore().Subscribe((IPurchaseAccess access) =>
+            var localAccess = this.GetManager<PurchaseManager>().PurchaseManage.LocalAccess;
+            localAccess.CatchIgnore().Subscribe((IPurchaseAccess access) =>
             {
                 if (_removeAd != null)
                 {

@@ -92,14 +92,14 @@ namespace _DrawDotGame.Scripts.Gameplay {
         }
         _movePencilAnimationSubject = new Subject<Unit>();
         // Path points are scaled by 48 into local units; an empty path throws at First.
-        var soutai = path.Select(v3 => v3 * 48f).ToArray();
+        var localPath = path.Select(v3 => v3 * 48f).ToArray();
         transform.localPosition = path.First() * 48f;
         iTween.MoveTo(gameObject, iTween.Hash(
           "onstart", "OnStartPencilTween",
           "onstarttarget", gameObject,
           "oncomplete", "OnCompletePencilTween",
           "oncompletetarget", gameObject,
-          "path", soutai,
+          "path", localPath,
           "time", 2f,
           "islocal", true,
           "easetype", iTween.EaseType.easeInOutQuint));

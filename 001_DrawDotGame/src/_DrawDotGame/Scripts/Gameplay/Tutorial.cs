@@ -27,9 +27,9 @@ namespace _DrawDotGame.Scripts.Gameplay {
     public TutorialLevels StandardLevels;
     public TutorialLevels ExpandLevels;
 
-    public TutorialImageSetSettings(bool isEnable, TutorialLevels statndardLebels, TutorialLevels expandLevels) {
+    public TutorialImageSetSettings(bool isEnable, TutorialLevels standardLevels, TutorialLevels expandLevels) {
       IsEnable = isEnable;
-      StandardLevels = statndardLebels;
+      StandardLevels = standardLevels;
       ExpandLevels = expandLevels;
     }
   }

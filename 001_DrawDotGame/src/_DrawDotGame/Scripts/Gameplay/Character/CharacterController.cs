@@ -281,15 +281,15 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                         {
                             // In the air horizontal speed decays each step: by 5% below 2, 2%
                             // below 2.5, and barely above that.
-                            var xVelocity = this._rigid2D.velocity;
-                            if (Mathf.Abs(xVelocity.x) < AddForce)
-                                xVelocity.x *= 0.95f;
-                            else if (Mathf.Abs(xVelocity.x) < 2.5f)
-                                xVelocity.x *= 0.98f;
+                            var velocity = this._rigid2D.velocity;
+                            if (Mathf.Abs(velocity.x) < AddForce)
+                                velocity.x *= 0.95f;
+                            else if (Mathf.Abs(velocity.x) < 2.5f)
+                                velocity.x *= 0.98f;
                             else
-                                xVelocity.x *= 0.9995f;
+                                velocity.x *= 0.9995f;
 
-                            this._rigid2D.velocity = xVelocity;
+                            this._rigid2D.velocity = velocity;
                         }
                     })
                     .AddTo(this);
@@ -317,14 +317,14 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                                 {
                                     // Assumes every Character-tagged object carries this
                                     // component.
-                                    var oppo = col.gameObject.GetComponent<CharacterController>().Type; // opponent type
+                                    var opponentType = col.gameObject.GetComponent<CharacterController>().Type;
 
                                     switch (this.Type)
                                     {
                                         // 우리 캐릭터가 plyaer 타입인 경우
                                         case Type.Player:
                                             {
-                                                switch (oppo)
+                                                switch (opponentType)
                                                 {
                                                     case Type.Player:
                                                         {
@@ -361,7 +361,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                                             }
                                         case Type.Mob:
                                             {
-                                                switch (oppo)
+                                                switch (opponentType)
                                                 {
                                                     case Type.Player:
                                                     case Type.Mob:
@@ -381,7 +381,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Character
                                             {
                                                 // Enemies ignore players and mobs here, since the
                                                 // other side of the collision handles the death.
-                                                switch (oppo)
+                                                switch (opponentType)
                                                 {
                                                     case Type.Enemy:
                                                         {

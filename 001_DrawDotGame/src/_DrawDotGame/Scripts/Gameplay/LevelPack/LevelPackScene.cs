@@ -61,8 +61,8 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelPack
             }
 
             var sceneFlow = this.GetManager<SceneFlow>();
-            var argument1 = sceneFlow.NavigationService.LatestArgument as LevelPackArgument;
-            if (argument1 == null)
+            var latestArgument = sceneFlow.NavigationService.LatestArgument as LevelPackArgument;
+            if (latestArgument == null)
                 return;
 
             // The scroll waits one frame so the grid layout can place the new tiles first. The
@@ -70,7 +70,7 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelPack
             // rows.
             Observable.NextFrame().Subscribe(_ =>
             {
-                var posY = (_gridLayoutGroup.cellSize.y + _gridLayoutGroup.spacing.y) * (argument1.PackNumber - 1);
+                var posY = (_gridLayoutGroup.cellSize.y + _gridLayoutGroup.spacing.y) * (latestArgument.PackNumber - 1);
                 _rtContents.anchoredPosition = Vector2.up * posY;
             });
         }

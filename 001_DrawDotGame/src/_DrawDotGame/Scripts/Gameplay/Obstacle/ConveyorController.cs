@@ -101,13 +101,13 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
       .Subscribe(col => {
         var speedX = col.rigidbody.velocity.x;
         // Target speed is speed/50; at 500 a body is driven towards 10 units per second.
-        var speedDiff = _rotateSpeed / 50f;
+        var targetSpeed = _rotateSpeed / 50f;
         var direction = _rotateDirection == RotateDirection.Right
           ? Vector2.right
           : Vector2.left;
         // Force scales with the gap to the target speed and with mass, so every body settles near
         // the same speed.
-        col.rigidbody.AddForce(direction * (speedDiff - speedX * direction.x) * col.rigidbody.mass);
+        col.rigidbody.AddForce(direction * (targetSpeed - speedX * direction.x) * col.rigidbody.mass);
       });
 
       this.OnTriggerEnter2DAsObservable()

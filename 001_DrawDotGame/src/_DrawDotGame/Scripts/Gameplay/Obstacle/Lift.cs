@@ -60,7 +60,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
     }
 
     private void ApplyPath() {
-      _liftMoveRigidbody2d.Pass = _value.Vectors;
+      _liftMoveRigidbody2d.Path = _value.Vectors;
       _liftLine.LinePosition = _value.Vectors;
     }
 

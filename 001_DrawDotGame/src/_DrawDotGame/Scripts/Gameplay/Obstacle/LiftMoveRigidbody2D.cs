@@ -6,7 +6,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
   /// </summary>
   public class LiftMoveRigidbody2D : MonoBehaviour {
     [System.NonSerialized]
-    public Vector2[] Pass;
+    public Vector2[] Path;
     private int _index;
     [System.NonSerialized]
     public LiftAnimation Animation;
@@ -20,14 +20,14 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
 
     public void FixedMovePosition(Rigidbody2D rigidbody2D, Transform trans, float speed) {
       // Nothing moves on an empty path, and Single stops for good after reaching the last point.
-      if (Pass.Length == 0 || (IsSingle && _isEndPointArraival)) {
+      if (Path.Length == 0 || (IsSingle && _isEndPointArraival)) {
         return;
       }
       var v = (Vector2)trans.position;
-      rigidbody2D.MovePosition(v + (DirectionVector3 - v).normalized * speed);
+      rigidbody2D.MovePosition(v + (TargetPoint - v).normalized * speed);
       // Arrival radius is half of one step, so it scales with speed and delta time.
       if (InArea(trans, speed)) {
-        if (_index + 1 == Pass.Length) {
+        if (_index + 1 == Path.Length) {
           _isEndPointArraival = true;
           if (IsSingle) {
             return;
@@ -38,13 +38,13 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
             return;
           }
         }
-        var addingI = _isPingPongReturen ? _index - 1 : _index + 1;
-        IndexClamp(addingI);
+        var nextIndex = _isPingPongReturen ? _index - 1 : _index + 1;
+        IndexClamp(nextIndex);
         if (IsLoop) {
           return;
         }
         // PingPong reverses at either end of the path.
-        if (_index + 1 == Pass.Length) {
+        if (_index + 1 == Path.Length) {
           _isPingPongReturen = true;
         }
         else if (_index == 0) {
@@ -54,13 +54,13 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
     }
 
     private void IndexClamp(int newIndex) {
-      _index = Mathf.Clamp(newIndex, 0, Pass.Length - 1);
+      _index = Mathf.Clamp(newIndex, 0, Path.Length - 1);
     }
 
-    private Vector2 DirectionVector3 => Pass[_index];
+    private Vector2 TargetPoint => Path[_index];
 
     private bool InArea(Transform trans, float moveSpeed) {
-      return Mathf.Abs(Vector3.Distance(trans.position, DirectionVector3)) < Approximation * moveSpeed;
+      return Mathf.Abs(Vector3.Distance(trans.position, TargetPoint)) < Approximation * moveSpeed;
     }
   }
 }

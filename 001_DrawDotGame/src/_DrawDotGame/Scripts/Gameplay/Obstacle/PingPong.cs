@@ -21,7 +21,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
     public string JsonData => JsonUtility.ToJson(_value);
 
     private void Start() {
-      _pingPongRigidBody2D.Pass = _value.Vectors;
+      _pingPongRigidBody2D.Path = _value.Vectors;
       _pingPongRigidBody2D.CanPingPong.Value = _value.CanPingPong;
       this.FixedUpdateAsObservable()
       .Subscribe(_ => {

@@ -8,7 +8,7 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
   /// </summary>
   public class PingPongRigidBody2D : MonoBehaviour {
     [System.NonSerialized]
-    public Vector3[] Pass;
+    public Vector3[] Path;
     private int _index;
     public BoolReactiveProperty CanPingPong = new BoolReactiveProperty(true);
     private bool _isReachedOnce;
@@ -25,20 +25,20 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
     }
 
     public void FixedMovePosition(Rigidbody2D rigidbody2D, Transform trans, float speed) {
-      if (Pass.Length == 0 || (!CanPingPong.Value && _isReachedOnce)) {
+      if (Path.Length == 0 || (!CanPingPong.Value && _isReachedOnce)) {
         return;
       }
       var v = (Vector2)trans.position;
       // A step stops at the point, so it arrives within 0.01 units whatever the speed.
-      rigidbody2D.MovePosition(Vector2.MoveTowards(v, DirectionVector3, speed));
+      rigidbody2D.MovePosition(Vector2.MoveTowards(v, TargetPoint, speed));
       if (InArea(trans)) {
-        if (_index + 1 == Pass.Length) {
+        if (_index + 1 == Path.Length) {
           _isReachedOnce = true;
         }
-        var addingI = _isAddition ? _index + 1 : _index - 1;
-        IndexClamp(addingI);
+        var nextIndex = _isAddition ? _index + 1 : _index - 1;
+        IndexClamp(nextIndex);
         // Direction reverses at the last point and again at the first.
-        if (_index + 1 == Pass.Length) {
+        if (_index + 1 == Path.Length) {
           _isAddition = false;
         }
         else if (_index == 0) {
@@ -50,13 +50,13 @@ namespace _DrawDotGame.Scripts.Gameplay.Obstacle {
 
 
     private void IndexClamp(int newIndex) {
-      _index = Mathf.Clamp(newIndex, 0, Pass.Length - 1);
+      _index = Mathf.Clamp(newIndex, 0, Path.Length - 1);
     }
 
-    private Vector2 DirectionVector3 => Pass[_index];
+    private Vector2 TargetPoint => Path[_index];
 
     private bool InArea(Transform trans) {
-      return Mathf.Abs(Vector3.Distance(trans.position, DirectionVector3)) < _approximation;
+      return Mathf.Abs(Vector3.Distance(trans.position, TargetPoint)) < _approximation;
     }
   }
 }
