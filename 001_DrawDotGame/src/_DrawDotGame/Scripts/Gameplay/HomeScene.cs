@@ -143,7 +143,7 @@ namespace _DrawDotGame.Scripts.Gameplay
                 SoundManager.Instance.PlaySound(SoundManager.Instance.button);
                 // Ten levels make up one pack, so level 1 through 10 opens pack 1 and level 11
                 // opens pack 2.
-                var packNum = (GameManager.LastSelectedLevel - 1) / 10 + 1;
+                var packNum = (GameManager.LastSelectedLevel - 1) / UnlockManager.LEVELS_PER_PACK + 1;
 
                 var argument = new Arguments.LevelPackArgument()
                 {

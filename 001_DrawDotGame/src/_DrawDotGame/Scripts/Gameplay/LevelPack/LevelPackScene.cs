@@ -1,5 +1,6 @@
 using _DrawDotGame.Scripts.Arguments;
 using _DrawDotGame.Scripts.LevelEditor;
+using _DrawDotGame.Scripts.Manager;
 using _DrawDotGame.Scripts.Ui;
 using AlriLin.DI;
 using AlriLin.Procedure.Scene;
@@ -47,7 +48,7 @@ namespace _DrawDotGame.Scripts.Gameplay.LevelPack
             }
 
             // Packs are rounded up, so 25 levels produce 3 packs and the last pack is partial.
-            var total = Mathf.CeilToInt(LevelManager.TotalLevelCountFromResource / 10f);
+            var total = Mathf.CeilToInt(LevelManager.TotalLevelCountFromResource / (float)UnlockManager.LEVELS_PER_PACK);
             for (var i = 1; i <= total; i++)
             {
                 var levelPackIns = Instantiate(_levelPackPrefab, _levelPackContent.transform.position,
